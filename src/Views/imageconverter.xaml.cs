@@ -23,7 +23,7 @@ namespace BrilaNor.Views
         public ImageConverter()
         {
             InitializeComponent();
-            this.Loaded += ImageConverter_Loaded;
+            ((FrameworkElement)Content).Loaded += ImageConverter_Loaded;
         }
 
         private void ImageConverter_Loaded(object sender, RoutedEventArgs e)

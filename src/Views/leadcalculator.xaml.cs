@@ -22,8 +22,9 @@ namespace BrilaNor.Views
         {
             // The last tab is always "Add Poll". Selecting it inserts a new poll tab in front of
             // it and selects that tab. Because selection moves straight away, the add tab is never
-            // left selected.
-            if (PollTabControl.SelectedIndex == PollTabControl.Items.Count - 1)
+            // left selected. With fewer than two tabs, as while Reset rebuilds them, there is no
+            // add tab yet, so nothing is added.
+            if (PollTabControl.Items.Count > 1 && PollTabControl.SelectedIndex == PollTabControl.Items.Count - 1)
             {
                 AddPollTab();
             }
