@@ -196,9 +196,8 @@ namespace BrilaNor.Views
 
             try
             {
-                // Cancellation surfaces as OperationCanceledException only if it reaches here
-                // unwrapped; ConvertVideo's catch rethrows everything as a plain Exception, so a
-                // cancel ends up in the general error branch.
+                // ConvertVideo lets a cancellation through unwrapped, so Stop ends in the
+                // canceled branch below; every other error arrives wrapped as a plain Exception.
                 await Task.Run(() => ConvertVideo(inputDir, outputDir, quality, fileFormat, resizePercentage, _cancellationTokenSource.Token));
                 MessageBox.Show("Conversion completed.", "Conversion Complete", MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -254,12 +253,13 @@ namespace BrilaNor.Views
 
                         var outputPath = Path.Combine(outputDir, Path.GetFileNameWithoutExtension(fileName) + ".webm");
 
-                        // Overwrite prompt
+                        // Overwrite prompt; ffmpeg gets no input to answer its own, so Yes
+                        // passes -y to let it overwrite.
+                        string overwriteOption = "";
                         if (File.Exists(outputPath))
                         {
                             // Invoke blocks the worker until the user answers the prompt, so the
-                            // outputPath change made inside the lambda is visible before ffmpeg
-                            // starts.
+                            // changes made inside the lambda are visible before ffmpeg starts.
                             Dispatcher.Invoke(() =>
                             {
                                 var messageBoxResult = MessageBox.Show($"The file '{outputPath}' already exists. Do you want to overwrite it?", "File Exists", MessageBoxButton.YesNoCancel, MessageBoxImage.Warning);
@@ -268,6 +268,7 @@ namespace BrilaNor.Views
                                     case MessageBoxResult.Cancel:
                                         return;
                                     case MessageBoxResult.Yes:
+                                        overwriteOption = "-y ";
                                         break;
                                     case MessageBoxResult.No:
                                         // Change the output path to a different file name to avoid overwriting
@@ -277,7 +278,7 @@ namespace BrilaNor.Views
                             });
                         }
 
-                        string conversionCommand = $"-i \"{file}\" -vf scale={resizedWidth}:{resizedHeight} -c:v libvpx -crf {quality} -b:v 1M -c:a libvorbis \"{outputPath}\"";
+                        string conversionCommand = $"{overwriteOption}-i \"{file}\" -vf scale={resizedWidth}:{resizedHeight} -c:v libvpx -crf {quality} -b:v 1M -c:a libvorbis \"{outputPath}\"";
                         ExecuteCommand("ffmpeg", conversionCommand, token);
                         processedFiles++;
                         Dispatcher.Invoke(() =>
@@ -290,7 +291,7 @@ namespace BrilaNor.Views
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException)
             {
                 throw new Exception("Error during conversion: " + ex.Message);
             }

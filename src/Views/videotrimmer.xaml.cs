@@ -73,9 +73,9 @@ namespace BrilaNor.Views
         private string FormatTimeInput(int timeInSeconds)
         {
             TimeSpan timeSpan = TimeSpan.FromSeconds(timeInSeconds);
-            // hh holds only the hours part of the span, not the days, so times of 24 hours or more
-            // lose their days; 90000 seconds formats as 01:00:00.
-            return timeSpan.ToString(@"hh\:mm\:ss");
+            // The total hours are written, days included, so 90000 seconds formats as 25:00:00
+            // and 3723 as 01:02:03.
+            return $@"{(int)timeSpan.TotalHours:00}:{timeSpan:mm\:ss}";
         }
 
         /// <summary>
