@@ -24,6 +24,8 @@ namespace BrilaNor.Views
             // Elapsed fires on a thread-pool thread every 2 s until stopped.
             _timer = new Timer(2000); // 2 seconds interval
             _timer.Elapsed += Timer_Elapsed;
+            // Selecting another view discards this one, so its monitoring stops with it.
+            ((FrameworkElement)Content).Unloaded += (s, e) => Stop();
         }
 
         private void StartStopButton_Click(object sender, RoutedEventArgs e)
@@ -60,6 +62,14 @@ namespace BrilaNor.Views
             // and blocks the window while it does.
             Dispatcher.Invoke(() =>
             {
+                // With no destination, Path.Combine leaves a bare file name, which would move the
+                // file into the working directory, so nothing moves until one is given.
+                if (string.IsNullOrWhiteSpace(DestinationFolderTextBox.Text))
+                {
+                    FlashStatus("Please choose a destination folder.", Colors.Red);
+                    return;
+                }
+
                 // An empty box yields no extensions and nothing moves; "jpg" matches any name
                 // ending in jpg, with or without a dot.
                 var extensions = FileExtensionsTextBox.Text

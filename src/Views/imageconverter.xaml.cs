@@ -98,6 +98,14 @@ namespace BrilaNor.Views
         /// </summary>
         private async void ConvertBatch(string inputFolder, string outputFolder, string resizeOption, string resizeValueText, string outputFormat)
         {
+            // A missing folder, or a file named instead, would make GetFiles throw out of this
+            // async void method and end the program.
+            if (!Directory.Exists(inputFolder))
+            {
+                StatusTextBlock.Text = "Error: Input folder not found.";
+                return;
+            }
+
             if (!Directory.Exists(outputFolder))
             {
                 Directory.CreateDirectory(outputFolder);

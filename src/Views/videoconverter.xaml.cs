@@ -254,7 +254,7 @@ namespace BrilaNor.Views
                         var outputPath = Path.Combine(outputDir, Path.GetFileNameWithoutExtension(fileName) + ".webm");
 
                         // Overwrite prompt; ffmpeg gets no input to answer its own, so Yes
-                        // passes -y to let it overwrite.
+                        // passes -y to let it overwrite, and Cancel stops the run as Stop does.
                         string overwriteOption = "";
                         if (File.Exists(outputPath))
                         {
@@ -266,6 +266,7 @@ namespace BrilaNor.Views
                                 switch (messageBoxResult)
                                 {
                                     case MessageBoxResult.Cancel:
+                                        _cancellationTokenSource?.Cancel();
                                         return;
                                     case MessageBoxResult.Yes:
                                         overwriteOption = "-y ";
@@ -276,6 +277,7 @@ namespace BrilaNor.Views
                                         break;
                                 }
                             });
+                            token.ThrowIfCancellationRequested();
                         }
 
                         string conversionCommand = $"{overwriteOption}-i \"{file}\" -vf scale={resizedWidth}:{resizedHeight} -c:v libvpx -crf {quality} -b:v 1M -c:a libvorbis \"{outputPath}\"";

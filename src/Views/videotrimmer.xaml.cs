@@ -89,7 +89,9 @@ namespace BrilaNor.Views
 
             // -ss comes after -i, so it acts as an output option: ffmpeg decodes from the start
             // and discards frames up to the start time, and -to is measured on the input timeline.
-            string args = $"-i \"{inputFile}\" -ss {start}" + (end != null ? $" -to {end}" : "") + $" \"{outputFile}\"";
+            // -y overwrites the output of an earlier trim, since ffmpeg gets no input to answer
+            // its own prompt.
+            string args = $"-y -i \"{inputFile}\" -ss {start}" + (end != null ? $" -to {end}" : "") + $" \"{outputFile}\"";
             OutputTextBlock.Text = "Running command: ffmpeg " + args;
 
             var processStartInfo = new ProcessStartInfo
