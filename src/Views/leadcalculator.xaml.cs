@@ -102,11 +102,11 @@ namespace BrilaNor.Views
 
             if (totalSampleSize > 0)
             {
-                double probabilityA = weightedSumA / totalSampleSize;
-                double probabilityB = weightedSumB / totalSampleSize;
+                double weightedShareA = weightedSumA / totalSampleSize;
+                double weightedShareB = weightedSumB / totalSampleSize;
                 // Only the probability is shown; the bounds are unused. The total sample size
                 // stands in for n.
-                var (probability, uBound, lBound) = DoMath(probabilityA, probabilityB, totalSampleSize);
+                var (probability, uBound, lBound) = DoMath(weightedShareA, weightedShareB, totalSampleSize);
                 ResultTextBlock.Text = $"Probability of Candidate A actually being in the lead: {probability}%";
             }
             else
@@ -170,12 +170,12 @@ namespace BrilaNor.Views
         {
             // a and b are percentages, so this is the combined share as a fraction. For example,
             // 45 and 40 give 0.85.
-            double swappyAB = 0.01 * a + 0.01 * b;
+            double combinedShare = 0.01 * a + 0.01 * b;
             // The standard error of the difference in shares, computed within the two-candidate
-            // subsample of size swappyAB * c.
-            double standardError = Math.Sqrt((a * 0.01 + b * 0.01 - Math.Pow(a * 0.01 - b * 0.01, 2)) / (swappyAB * c));
-            double upperBound = Math.Abs(a - b) + standardError * 1.96 * 100 + 0.5 / (swappyAB * c);
-            double lowerBound = Math.Abs(a - b) - standardError * 1.96 * 100 - 0.5 / (swappyAB * c);
+            // subsample of size combinedShare * c.
+            double standardError = Math.Sqrt((a * 0.01 + b * 0.01 - Math.Pow(a * 0.01 - b * 0.01, 2)) / (combinedShare * c));
+            double upperBound = Math.Abs(a - b) + standardError * 1.96 * 100 + 0.5 / (combinedShare * c);
+            double lowerBound = Math.Abs(a - b) - standardError * 1.96 * 100 - 0.5 / (combinedShare * c);
             // Converts the z-score of A minus B into a one-sided probability that A leads, as a
             // percentage rounded to 2 places. For example, a z of 0 gives 50.
             return (Math.Round(Normald((a - b) * 0.01 / standardError) * 100, 2), Math.Round(upperBound, 1), Math.Round(lowerBound, 1));
@@ -188,10 +188,10 @@ namespace BrilaNor.Views
             // and mirrored for positive x.
             double t = 1d / (1d + 0.2316419 * Math.Abs(x));
             double d = 0.398942280401 * Math.Exp(-x * x / 2d);
-            double prime = d * t * (0.31938153 + t * (-0.356563782 + t * (1.781477937 + t * (-1.821255978 + t * 1.330274429))));
+            double probability = d * t * (0.31938153 + t * (-0.356563782 + t * (1.781477937 + t * (-1.821255978 + t * 1.330274429))));
             if (x > 0d)
-                prime = 1d - prime;
-            return prime;
+                probability = 1d - probability;
+            return probability;
         }
     }
 }
