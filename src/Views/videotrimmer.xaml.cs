@@ -44,7 +44,7 @@ namespace BrilaNor.Views
             // the beginning.
             int startTime = ParseTimeInput(startTimeInput);
             // An empty end box means no -to argument, so the output runs to the end of the input.
-            int? endTime = string.IsNullOrEmpty(endTimeInput) ? (int?)null : ParseTimeInput(endTimeInput);
+            int? endTime = string.IsNullOrEmpty(endTimeInput) ? null : ParseTimeInput(endTimeInput);
 
             string directory = Path.GetDirectoryName(inputFile);
             string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(inputFile);
